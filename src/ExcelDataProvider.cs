@@ -61,7 +61,6 @@ public class ExcelDataProvider
 
     public ExcelDataMatrix GetDataMatrix()
     {
-        OfficeOpenXml.ExcelPackage.LicenseContext = LicenseContext.Commercial;
         return new ExcelDataMatrix
             {Package = this.ExcelPackage, WorkSheetNum = WorkSheetNum};
     }
@@ -73,14 +72,13 @@ public class ExcelListDataProvider : ExcelDataProvider, IListDataProvider
 
     public IEnumerable<IEnumerable<KeyValuePair<string, string>>> Provide()
     {
-        OfficeOpenXml.ExcelPackage.LicenseContext = LicenseContext.Commercial;
         using (var package = new ExcelPackage(this.Stream))
         {
             var worksheet = package.Workbook.Worksheets[WorkSheetNum];
             // Dimension is null on an empty sheet, so reading it here throws.
             int rowCount = worksheet.Dimension.Rows;
-            // Row 1 is included, so the first entry pairs each header with itself.
-            for (int row = 1; row <= rowCount; row++)
+            // Row 1 is the header row, so data starts at row 2.
+            for (int row = 2; row <= rowCount; row++)
             {
                 yield return ReadListRow(worksheet, row);
             }
@@ -118,7 +116,6 @@ public class ExcelMapDataProvider : ExcelDataProvider, IMapDataProvider
 
     public IEnumerable<KeyValuePair<string, IEnumerable<KeyValuePair<string , string>>>> Provide()
     {
-        OfficeOpenXml.ExcelPackage.LicenseContext = LicenseContext.Commercial;
         using (var package = new ExcelPackage(this.Stream))
         {
             var worksheet = package.Workbook.Worksheets[WorkSheetNum];
