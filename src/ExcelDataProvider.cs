@@ -38,9 +38,10 @@ public class ExcelDataProvider
         {
             if (m_package == null)
             {
-                // The package is created once and kept for the provider's lifetime. Its stream is
-                // never disposed here.
-                m_package = new ExcelPackage(Stream);
+                // The package is created once and kept for the provider's lifetime. It holds its own
+                // copy of the workbook, so the stream is closed once it has been read.
+                using (var stream = Stream)
+                    m_package = new ExcelPackage(stream);
             }
             return m_package;
         }
@@ -72,7 +73,8 @@ public class ExcelListDataProvider : ExcelDataProvider, IListDataProvider
 
     public IEnumerable<IEnumerable<KeyValuePair<string, string>>> Provide()
     {
-        using (var package = new ExcelPackage(this.Stream))
+        using (var stream = this.Stream)
+        using (var package = new ExcelPackage(stream))
         {
             var worksheet = package.Workbook.Worksheets[WorkSheetNum];
             // Dimension is null on an empty sheet, so reading it here throws.
@@ -80,7 +82,7 @@ public class ExcelListDataProvider : ExcelDataProvider, IListDataProvider
             // Row 1 is the header row, so data starts at row 2.
             for (int row = 2; row <= rowCount; row++)
             {
-                yield return ReadListRow(worksheet, row);
+                yield return ReadListRow(worksheet, row).ToList();
             }
         }
     }
@@ -98,7 +100,7 @@ public class ExcelListDataProvider : ExcelDataProvider, IListDataProvider
 
     private IEnumerable<KeyValuePair<string, string>> ReadListRow(ExcelWorksheet sheet, int row)
     {
-        int colNum = sheet.Dimension.Columns;
+        int colNum = sheet.Dimension.End.Column;
         for (int i = 1; i <= colNum; i++)
         {
             string colName = sheet.Cells[1, i].Text;
@@ -116,7 +118,8 @@ public class ExcelMapDataProvider : ExcelDataProvider, IMapDataProvider
 
     public IEnumerable<KeyValuePair<string, IEnumerable<KeyValuePair<string , string>>>> Provide()
     {
-        using (var package = new ExcelPackage(this.Stream))
+        using (var stream = this.Stream)
+        using (var package = new ExcelPackage(stream))
         {
             var worksheet = package.Workbook.Worksheets[WorkSheetNum];
             int rowCount = worksheet.Dimension.Rows;
@@ -127,7 +130,7 @@ public class ExcelMapDataProvider : ExcelDataProvider, IMapDataProvider
                 string id = worksheet.Cells[row, 1].Text;
                 if (string.IsNullOrEmpty(id))
                     continue;
-                yield return new KeyValuePair<string, IEnumerable<KeyValuePair<string, string>>>(worksheet.Cells[row, 1].Text, ReadMapRow(worksheet, row));
+                yield return new KeyValuePair<string, IEnumerable<KeyValuePair<string, string>>>(worksheet.Cells[row, 1].Text, ReadMapRow(worksheet, row).ToList());
             }
         }
     }
@@ -199,7 +202,7 @@ public struct ExcelDataMatrix : IDataMatrix
         get { return Sheet.Cells[row + 1, col].Text; }
     }
 
-    public int Columns => Sheet.Dimension.Columns;
+    public int Columns => Sheet.Dimension.End.Column;
 
     /// <summary>
     /// The header row is not counted, so a sheet whose used range is 10 rows reports 9 data rows.

@@ -37,6 +37,19 @@ public class ExcelDataProviderTests
         new[] { "2", "Pear", "", "5" },
     };
 
+    // Column A is left empty, so the used range starts at column B.
+    private static readonly string[][] FromColumnB =
+    {
+        new[] { null, "a", "b" },
+        new[] { null, "1", "2" },
+    };
+
+    // Opening the file for sole use fails while a provider still holds it open.
+    private static void AssertFileClosed(string path)
+    {
+        new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+    }
+
     private static string Pairs(IEnumerable<KeyValuePair<string, string>> row)
     {
         return string.Join(",", row.Select(pair => pair.Key + "=" + pair.Value));
@@ -59,7 +72,9 @@ public class ExcelDataProviderTests
             Assert.Equal("en", matrix.GetColName(2, 4));
             Assert.True(matrix.GetIsFinalColLayer(2, 3));
             Assert.False(matrix.GetIsFinalColLayer(2, 2));
+            AssertFileClosed(path);
         }
+        Assert.Equal(3, new ExcelDataProvider(WriteBook(FromColumnB)).GetDataMatrix().Columns);
     }
 
     [Fact]
@@ -85,26 +100,31 @@ public class ExcelDataProviderTests
     [Fact]
     public void ListGivesDataRowsWithoutEmptyHeaderColumn()
     {
-        var provider = new ExcelListDataProvider(WriteBook(Items));
+        string path = WriteBook(Items);
+        var provider = new ExcelListDataProvider(path);
         string[] expected =
         {
             "id=1,item.name.en=Apple,price=3",
             "id=,item.name.en=Nothing,price=0",
             "id=2,item.name.en=Pear,price=5",
         };
-        Assert.Equal(expected, provider.Provide().Select(Pairs));
+        Assert.Equal(expected, provider.Provide().ToList().Select(Pairs));
         var list = provider.ToListDataProvider();
+        AssertFileClosed(path);
         Assert.Equal(3, list.Datas.Count);
         Assert.Equal(expected, list.Provide().Select(Pairs));
+        Assert.Equal("a=1,b=2", Pairs(new ExcelListDataProvider(WriteBook(FromColumnB)).Provide().Single()));
     }
 
     [Fact]
     public void MapKeysRowsByIdAndSkipsEmptyId()
     {
-        var provider = new ExcelMapDataProvider(WriteBook(Items));
+        string path = WriteBook(Items);
+        var provider = new ExcelMapDataProvider(path);
         var expected = new[] { "1:item.name.en=Apple,price=3", "2:item.name.en=Pear,price=5" };
-        Assert.Equal(expected, provider.Provide().Select(entry => entry.Key + ":" + Pairs(entry.Value)));
+        Assert.Equal(expected, provider.Provide().ToList().Select(entry => entry.Key + ":" + Pairs(entry.Value)));
         var map = provider.ToMapDataProvider();
+        AssertFileClosed(path);
         Assert.Equal("item.name.en=Pear,price=5", Pairs(map.Datas["2"]));
         Assert.Equal(expected, map.Provide().Select(entry => entry.Key + ":" + Pairs(entry.Value)));
     }
