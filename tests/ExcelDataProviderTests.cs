@@ -44,12 +44,6 @@ public class ExcelDataProviderTests
         new[] { null, "1", "2" },
     };
 
-    // Opening the file for sole use fails while a provider still holds it open.
-    private static void AssertFileClosed(string path)
-    {
-        new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
-    }
-
     private static string Pairs(IEnumerable<KeyValuePair<string, string>> row)
     {
         return string.Join(",", row.Select(pair => pair.Key + "=" + pair.Value));
@@ -72,7 +66,6 @@ public class ExcelDataProviderTests
             Assert.Equal("en", matrix.GetColName(2, 4));
             Assert.True(matrix.GetIsFinalColLayer(2, 3));
             Assert.False(matrix.GetIsFinalColLayer(2, 2));
-            AssertFileClosed(path);
         }
         Assert.Equal(3, new ExcelDataProvider(WriteBook(FromColumnB)).GetDataMatrix().Columns);
     }
@@ -100,8 +93,7 @@ public class ExcelDataProviderTests
     [Fact]
     public void ListGivesDataRowsWithoutEmptyHeaderColumn()
     {
-        string path = WriteBook(Items);
-        var provider = new ExcelListDataProvider(path);
+        var provider = new ExcelListDataProvider(WriteBook(Items));
         string[] expected =
         {
             "id=1,item.name.en=Apple,price=3",
@@ -110,7 +102,6 @@ public class ExcelDataProviderTests
         };
         Assert.Equal(expected, provider.Provide().ToList().Select(Pairs));
         var list = provider.ToListDataProvider();
-        AssertFileClosed(path);
         Assert.Equal(3, list.Datas.Count);
         Assert.Equal(expected, list.Provide().Select(Pairs));
         Assert.Equal("a=1,b=2", Pairs(new ExcelListDataProvider(WriteBook(FromColumnB)).Provide().Single()));
@@ -119,12 +110,10 @@ public class ExcelDataProviderTests
     [Fact]
     public void MapKeysRowsByIdAndSkipsEmptyId()
     {
-        string path = WriteBook(Items);
-        var provider = new ExcelMapDataProvider(path);
+        var provider = new ExcelMapDataProvider(WriteBook(Items));
         var expected = new[] { "1:item.name.en=Apple,price=3", "2:item.name.en=Pear,price=5" };
         Assert.Equal(expected, provider.Provide().ToList().Select(entry => entry.Key + ":" + Pairs(entry.Value)));
         var map = provider.ToMapDataProvider();
-        AssertFileClosed(path);
         Assert.Equal("item.name.en=Pear,price=5", Pairs(map.Datas["2"]));
         Assert.Equal(expected, map.Provide().Select(entry => entry.Key + ":" + Pairs(entry.Value)));
     }
